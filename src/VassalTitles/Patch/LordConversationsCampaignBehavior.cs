@@ -1,0 +1,10 @@
+using HarmonyLib;
+using TaleWorlds.CampaignSystem;
+using TaleWorlds.Core;
+
+namespace VassalTitles.Patch
+{
+    class LordConversationsCampaignBehavior
+    {
+    }
+}
