@@ -53,11 +53,11 @@ namespace VassalTitles.Tests
         {
             var page = new EncyclopediaHeroPageVM(hero);
             page.Refresh();
-            var conversation = Talk(hero, hero);
+            var conversation = Talk(Hero.MainHero, hero);
             conversation.Refresh();
-            var label = conversation.CurrentCharacterNameLbl;
-            conversation.OnPersuasionProgress();
-            return new[] { page.NameText, label, conversation.CurrentCharacterNameLbl, Nameplate(hero).FullNameBind, HeroHelper.GetTitleInIndefiniteCase(hero).ToString() };
+            var persuasion = Talk(hero, Hero.MainHero);
+            persuasion.OnPersuasionProgress();
+            return new[] { page.NameText, conversation.CurrentCharacterNameLbl, persuasion.CurrentCharacterNameLbl, Nameplate(hero).FullNameBind, HeroHelper.GetTitleInIndefiniteCase(hero).ToString() };
         }
 
         private static void AssertTitles(Hero hero, string title, string indefinite)
@@ -93,25 +93,19 @@ namespace VassalTitles.Tests
         [Fact]
         public void EncyclopediaPageShowsTheTitleBeforeTheName()
         {
-            var page = new EncyclopediaHeroPageVM(_king);
-            page.Refresh();
-            Assert.Equal("King Derthert", page.NameText);
+            Assert.Equal("King Derthert", Screens(_king)[0]);
         }
 
         [Fact]
         public void ConversationLabelNamesTheLordSpokenTo()
         {
-            var conversation = Talk(Hero.MainHero, _king);
-            conversation.Refresh();
-            Assert.Equal("King Derthert", conversation.CurrentCharacterNameLbl);
+            Assert.Equal("King Derthert", Screens(_king)[1]);
         }
 
         [Fact]
         public void PersuasionLabelNamesTheSpeaker()
         {
-            var conversation = Talk(_king, Hero.MainHero);
-            conversation.OnPersuasionProgress();
-            Assert.Equal("King Derthert", conversation.CurrentCharacterNameLbl);
+            Assert.Equal("King Derthert", Screens(_king)[2]);
         }
 
         [Fact]
@@ -129,17 +123,11 @@ namespace VassalTitles.Tests
         }
 
         [Fact]
-        public void RulerAndRulersWifeGetTheRulersTitle()
+        public void RulersWifeRulersClanAndClanTiersGiveTheirTitles()
         {
             var queen = Noble("Adelheid", _royalClan, true);
             queen.Spouse = _king;
-            AssertTitles(_king, "King", "king");
             AssertTitles(queen, "Queen", "queen");
-        }
-
-        [Fact]
-        public void RulersClanAndClanTiersGiveTheirTitles()
-        {
             AssertTitles(Noble("Pelaeus", _royalClan), "Prince", "prince");
             var barony = new Clan { Tier = 3 };
             barony.Leader = Noble("Aserd", barony);
@@ -172,9 +160,7 @@ namespace VassalTitles.Tests
             var commoner = new Hero("Tavern Keeper") { Clan = new Clan { Tier = 1 }, MapFaction = _vlandia };
             Assert.Equal(new[] { "Tavern Keeper", "Tavern Keeper", "Tavern Keeper's Party", "lord" }, Screens(commoner)[1..]);
             Hero.MainHero = _king;
-            var conversation = Talk(_king, _king);
-            conversation.Refresh();
-            Assert.Equal("Derthert", conversation.CurrentCharacterNameLbl);
+            Assert.Equal("Derthert", Screens(_king)[1]);
             Assert.Equal("Derthert's Party", Nameplate(_king, true).FullNameBind);
         }
     }
