@@ -21,7 +21,7 @@ namespace VassalTitles
 
         protected override void OnGameStart(Game game, IGameStarter gameStarterObject)
         {
-            if (!(game.GameType is CampaignStoryMode))
+            if (!(game.GameType is Campaign))
             {
                 return;
             }

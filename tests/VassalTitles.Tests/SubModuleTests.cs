@@ -81,12 +81,12 @@ namespace VassalTitles.Tests
         }
 
         [Fact]
-        public void OnlyAStoryModeStartLoadsTheTexts()
+        public void OnlyACampaignStartLoadsTheTexts()
         {
             GameTexts.Texts.Clear();
-            _subModule.OnGameStart(new Game(new Campaign()), new CampaignGameStarter());
+            _subModule.OnGameStart(new Game(new GameType()), new CampaignGameStarter());
             Assert.StartsWith("ERROR", GameTexts.FindText("str_hero_ruler", "vlandia").ToString());
-            _subModule.OnGameStart(new Game(new CampaignStoryMode()), new CampaignGameStarter());
+            _subModule.OnGameStart(new Game(new Campaign()), new CampaignGameStarter());
             Assert.Equal("King", GameTexts.FindText("str_hero_ruler", "vlandia").ToString());
         }
 
@@ -152,6 +152,9 @@ namespace VassalTitles.Tests
                 var name = hero.Name.ToString();
                 Assert.Equal(new[] { name, name, name, name + "'s Party" }, Screens(hero)[..4]);
             }
+            var page = new EncyclopediaHeroPageVM(new Hero("Wanderer"));
+            page.Refresh();
+            Assert.Equal("Wanderer", page.NameText);
         }
 
         [Fact]

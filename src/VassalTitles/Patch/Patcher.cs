@@ -20,7 +20,7 @@ namespace VassalTitles.Patch
                 
                 TextObject titleText;
                 
-                var cultureString = hero.MapFaction.Culture.StringId;
+                var cultureString = hero.MapFaction?.Culture.StringId;
                 if (cultureString == "neutral_culture")
                 {
                     return;
