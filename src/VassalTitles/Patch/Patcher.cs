@@ -132,7 +132,7 @@ namespace VassalTitles.Patch
 
 
         [HarmonyPatch(typeof(MissionConversationVM), "OnPersuasionProgress")]
-        internal class PatchOnReadyToContinue
+        internal class PatchOnPersuasionProgress
         {
             public static void Postfix(ref MissionConversationVM __instance)
             {
