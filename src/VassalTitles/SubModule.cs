@@ -1,4 +1,3 @@
-using StoryMode;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.Core;
 using TaleWorlds.MountAndBlade;
